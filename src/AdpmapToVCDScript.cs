@@ -38,10 +38,10 @@ namespace AdpmapToVCDScript
                 }
                 // Get the arguments
                 string[] adpmap = File.ReadAllLines(args[0], Encoding.Default);
-                // 8 is the length of "\adpmap-", so this takes the two characters after it as the
-                // unit address.
-                string steuergeraetsadresse = args[0].Substring(args[0].LastIndexOf("\\adpmap-") + 8, 2); // The unit address
-                string filename = args[0].Substring(args[0].LastIndexOf("\\") + 1);                          // The VCDB file name of the output file
+                // 8 is the length of the path separator followed by "adpmap-", so this takes the two
+                // characters after it as the unit address.
+                string steuergeraetsadresse = args[0].Substring(args[0].LastIndexOf(Path.DirectorySeparatorChar + "adpmap-") + 8, 2); // The unit address
+                string filename = args[0].Substring(args[0].LastIndexOf(Path.DirectorySeparatorChar) + 1);                          // The VCDB file name of the output file
                 // is this really an adaptation csv?
                 if (!isAdpMap(adpmap))
                 {
@@ -72,7 +72,7 @@ namespace AdpmapToVCDScript
                 VCDScripterFile vsc = new VCDScripterFile("AdpmapToVCDScript", DateTime.Now.ToString("yyyyMMddHHmmssffff"), "Created by AdpmapToVCDscript for file " + filename, vcd, "");
                 // The output keeps the input file name, including its adpmap- prefix and unit
                 // address, adds ".vsf", and is written next to the executable.
-                File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "\\" + filename + ".vsf", VCDScripterFile.GetXMLFromObject(vsc), Encoding.UTF8);
+                File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + Path.DirectorySeparatorChar + filename + ".vsf", VCDScripterFile.GetXMLFromObject(vsc), Encoding.UTF8);
             }
 
             // return success
@@ -146,7 +146,7 @@ namespace AdpmapToVCDScript
 
             void IXmlSerializable.ReadXml(XmlReader reader)
             {
-                this.text = reader.ReadString();
+                this.text = reader.ReadElementContentAsString();
             }
 
             void IXmlSerializable.WriteXml(XmlWriter writer)
