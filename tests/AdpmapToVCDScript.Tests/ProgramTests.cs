@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using AdpmapToVCDScript;
 using Xunit;
 
 namespace AdpmapToVCDScript.Tests
@@ -65,10 +64,10 @@ namespace AdpmapToVCDScript.Tests
         {
             Assert.Equal(0, Run());
             Assert.Equal(1, Run("comfort.csv"));
+            string vsf = Path.Combine(AppContext.BaseDirectory, "adpmap-18-Refused.csv.vsf");
             foreach (string content in new[] { ";1\n;2\n;3\n;4\n;5\n", ";1\n;2\n\n;4\n;5\n;6\nIDE00001,a,b\n", ";1\n;2\n;3\nx\n;5\n;6\nIDE00001,a,b\n" })
             {
                 string path = Write("adpmap-18-Refused.csv", content);
-                string vsf = Path.Combine(AppContext.BaseDirectory, "adpmap-18-Refused.csv.vsf");
                 Assert.Equal(1, Run(path));
                 Assert.False(File.Exists(vsf));
             }
