@@ -30,7 +30,7 @@ namespace AdpmapToVCDScript
             else
             {
                 // Dateiname valide?
-                if (!Regex.IsMatch(args[0], @"adpmap-[0-9a-zA-Z]{2}"))
+                if (!Regex.IsMatch(Path.GetFileName(args[0]), @"^adpmap-[0-9a-zA-Z]{2}"))
                 {
                     Console.WriteLine("File name has to start with adpmap-UNITADRESS...");
                     Console.ReadLine();

@@ -64,6 +64,7 @@ namespace AdpmapToVCDScript.Tests
         {
             Assert.Equal(0, Run());
             Assert.Equal(1, Run("comfort.csv"));
+            Assert.Equal(1, Run(Write("my-adpmap-17.csv", Header + "IDE00001,a,b\n")));
             string vsf = Path.Combine(AppContext.BaseDirectory, "adpmap-18-Refused.csv.vsf");
             foreach (string content in new[] { ";1\n;2\n;3\n;4\n;5\n", ";1\n;2\n\n;4\n;5\n;6\nIDE00001,a,b\n", ";1\n;2\n;3\nx\n;5\n;6\nIDE00001,a,b\n" })
             {
