@@ -63,9 +63,9 @@ namespace AdpmapToVCDScript
                         // spaces. For example, in "IDE00001,Value  ,x" the first comma is at 8 and
                         // the last at 16, so the length is 16 - 8 - 1 = 7, giving "Value  " and
                         // then "Value". The regex above guarantees at least two commas.
-                        string kanalname = adpmap[line].Substring(adpmap[line].IndexOf(",") + 1, adpmap[line].LastIndexOf(',') - adpmap[line].IndexOf(",") + 1 - 2).TrimEnd(' '); // the value of the adaptation channel. Exact read: from first comma to the last but one comma and eliminate whitespaces from the end of the value
-                        vcd = vcd + "BatchChangeAdpChannel(\"" + kanal + "\",\"" + kanalname + "\")\r\n";
-                        Console.WriteLine(kanalname);
+                        string kanalwert = adpmap[line].Substring(adpmap[line].IndexOf(",") + 1, adpmap[line].LastIndexOf(',') - adpmap[line].IndexOf(",") + 1 - 2).TrimEnd(' '); // the value of the adaptation channel. Exact read: from first comma to the last but one comma and eliminate whitespaces from the end of the value
+                        vcd = vcd + "BatchChangeAdpChannel(\"" + kanal + "\",\"" + kanalwert + "\")\r\n";
+                        Console.WriteLine(kanalwert);
                     }
                 }
                 // Create a VCDS script file with one BatchCHangeAdpChannel line (or VSC 1.0 equivalent) per value
